@@ -1,0 +1,64 @@
+using System;
+using System.Diagnostics;
+using System.Security.Principal;
+using System.Net;
+using System.Net.NetworkInformation;
+
+public static class NetAclChecker
+{
+    public static void AddAddress(string address)
+    {
+        AddAddress(address, Environment.UserDomainName, Environment.UserName);
+    }
+
+    private static void AddAddress(string address, string domain, string user)
+    {
+        if (address != null && address.IndexOfAny(new[] { '"', ' ', '\t', '\r', '\n' }) >= 0) return;
+
+        string hostname = getLocalIp();
+        var httpA = address.Replace("http://+:", "");
+        var httpB = httpA.Replace("/", "");
+        var account = new SecurityIdentifier(WellKnownSidType.WorldSid, null).Translate(typeof(NTAccount)).ToString();
+
+
+        string machineName = Environment.MachineName;
+        string myDomainName = IPGlobalProperties.GetIPGlobalProperties().DomainName;
+
+        string strCmd1 = string.Format("http add urlacl url={0} user={1}", address, account);
+        string firewallAuthorize1 = string.Format("http add iplisten ipaddress=" + hostname + ":" + httpB);
+        string firewallAuthorize2 = string.Format("http add iplisten ipaddress=127.0.0.1:" + httpB);
+
+        string account2 = myDomainName + "\\" + account;
+        string strCmd2 = string.Format("http add urlacl url={0} user={1}", address, account2);
+
+        string account3 = "\"NT AUTHORITY\\NETWORKSERVICE\"";
+        string strCmd3 = string.Format("http add urlacl url={0} user={1}", address, account3);
+
+        runProcess(strCmd1);
+        runProcess(strCmd2);
+        runProcess(strCmd3);
+
+        runProcess(firewallAuthorize2);
+        runProcess(firewallAuthorize1);
+    }
+
+    private static void runProcess(string cmdCommand)
+    {
+        ProcessStartInfo psi = new ProcessStartInfo("netsh", cmdCommand);
+        psi.Verb = "runas";
+        psi.CreateNoWindow = true;
+        psi.WindowStyle = ProcessWindowStyle.Hidden;
+        psi.UseShellExecute = true;
+
+        Process proc = Process.Start(psi);
+        proc.Close();
+    }
+
+    public static string getLocalIp()
+    {
+        string hostname1 = Dns.GetHostName();
+        IPHostEntry myself1 = Dns.GetHostByName(hostname1);
+        IPAddress[] addr1 = myself1.AddressList;
+        return addr1[0].ToString();
+    }
+}
