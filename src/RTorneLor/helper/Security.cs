@@ -6,6 +6,7 @@ using System.ServiceModel.Web;
 using System.ServiceModel;
 using System.ServiceModel.Description;
 using endpoint;
+using RTorneLor.endpoint;
 using log4net;
 using System.Diagnostics;
 namespace RTorneLor.helper
@@ -81,10 +82,11 @@ namespace RTorneLor.helper
 
             if (!canOpenPort)
             {
-                // Even when a fallback port opens, the exception below is still thrown.
-                if (!testAlternativePorts(config))    
+                if (!testAlternativePorts(config))
+                {
                     Program.log.Error("Could not open alternative ports");
-                throw new FileNotFoundException("Puertos no inicializados");
+                    throw new FileNotFoundException("Puertos no inicializados");
+                }
             }
         }
 
@@ -131,7 +133,7 @@ namespace RTorneLor.helper
             WebServiceHost host = new WebServiceHost(typeof(Service),
                     new Uri[]{new Uri(" http://localhost:" + port + "/" + subDomain)});
             
-            ServiceEndpoint endpoint = host.AddServiceEndpoint(typeof(IService), httpbinding, ""); 
+            ServiceEndpoint endpoint = host.AddServiceEndpoint(typeof(IEndpoint), httpbinding, ""); 
             ServiceDebugBehavior debug = host.Description.Behaviors.Find<ServiceDebugBehavior>();
             debug.HttpHelpPageEnabled = false;
             Program.log.Debug("opening");
