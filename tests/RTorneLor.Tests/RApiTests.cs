@@ -1,5 +1,7 @@
 using System.IO;
 using System.Net;
+using ICSharpCode.SharpZipLib.Zip;
+using RTorneLor.rengine;
 using Xunit;
 
 namespace RTorneLor.Tests
@@ -121,6 +123,22 @@ namespace RTorneLor.Tests
         {
             Assert.Equal(HttpStatusCode.Forbidden, Web.Call(port, "getDoubleVector", "\"expresion\":\"1\"", "wrong").Status);
             Assert.Equal(HttpStatusCode.Forbidden, Web.Call(port, "close", "", "wrong").Status);
+        }
+
+        [Fact]
+        public void UnzipWritesNoEntryOutsideTheTargetFolder()
+        {
+            string folder = Web.NewFolder();
+            MemoryStream zip = new MemoryStream();
+            using (ZipOutputStream output = new ZipOutputStream(zip))
+                foreach (string name in new[] { "inside.txt", "../outside.txt" })
+                {
+                    output.PutNextEntry(new ZipEntry(name));
+                    output.Write(new byte[] { 1 }, 0, 1);
+                }
+            Assert.Throws<IOException>(() => RCore.GetInstance().UnzipFromStream(new MemoryStream(zip.ToArray()), Path.Combine(folder, "out")));
+            Assert.True(File.Exists(Path.Combine(folder, "out", "inside.txt")));
+            Assert.False(File.Exists(Path.Combine(folder, "outside.txt")));
         }
     }
 }

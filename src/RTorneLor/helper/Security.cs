@@ -101,9 +101,9 @@ namespace RTorneLor.helper
                 try
                 {
                     getHost(i.ToString(), config, false);
-                    // Recorded only after getHost returns, when currentPort has already been
-                    // saved.
+                    // Recorded after getHost returns and saved again, so the next start tries it first.
                     config.port1 = i.ToString();
+                    XMLUtil.saveConfig(config);
                     canOpenPort = true;
                     break;
                 }
@@ -139,7 +139,15 @@ namespace RTorneLor.helper
             Program.log.Debug("opening");
             // Throws when the port is in use or the URL is not reserved, which drives the caller's
             // fallback loop.
-            host.Open();
+            try
+            {
+                host.Open();
+            }
+            catch
+            {
+                host.Abort();
+                throw;
+            }
             Program.log.Debug("Port " + port + " succesfully opened");
             // Persists the working port on every successful open.
             config.currentPort = port;

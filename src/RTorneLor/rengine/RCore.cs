@@ -21,7 +21,7 @@ namespace RTorneLor.rengine
 
         private string rInstalledPath;
         private string newPath;
-        private bool is64bit = Environment.Is64BitOperatingSystem;
+        private bool is64bit = IsX64Process();
 
         public static RCore GetInstance() {
 
@@ -57,6 +57,8 @@ namespace RTorneLor.rengine
 
                 byte[] buffer = new byte[4096];
                 String fullZipToPath = Path.Combine(outFolder, entryFileName);
+                if (!Path.GetFullPath(fullZipToPath).StartsWith(Path.GetFullPath(outFolder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar))
+                    throw new IOException("Zip entry outside the target folder: " + entryFileName);
                 string directoryName = Path.GetDirectoryName(fullZipToPath);
                 if (directoryName.Length > 0)
                     Directory.CreateDirectory(directoryName);
@@ -90,6 +92,7 @@ namespace RTorneLor.rengine
                 if (myKey != null)
                 {
                     valueInstalledR = myKey.GetValue("InstallPath");
+                    myKey.Close();
                     Directory.Exists(valueInstalledR.ToString());
                     newPath = "";
                     if (is64bit)
@@ -119,7 +122,7 @@ namespace RTorneLor.rengine
                     case PlatformID.Win32NT:
                         break;
                     case PlatformID.MacOSX:
-                        rHome = @" / Library/Frameworks/R.framework/Resources";
+                        rHome = @"/Library/Frameworks/R.framework/Resources";
                         break;
                     case PlatformID.Unix:
                         rHome = "/usr/lib/R";
@@ -133,6 +136,7 @@ namespace RTorneLor.rengine
             }
             catch (Exception e)
             {
+                Program.log.Error("Could not set up the R path", e);
             }
 
 
