@@ -23,7 +23,7 @@ namespace RTorneLor.rengine
 
         public List<double> getDoubleVector(string expresion, string token)
         {
-            CharacterVector ua = null;
+            CharacterVector errorMessage = null;
             string exception = "";
             NumericVector resultEvaluate = null;
             SymbolicExpression expe;
@@ -33,10 +33,10 @@ namespace RTorneLor.rengine
                 rCore.Engine.Evaluate(Constant.R_ERROR + "='Syntaxis error'");
                 expe = rCore.Engine.Evaluate(RExceptor.addExceptionEval(expresion));
                 resultEvaluate = rCore.Engine.GetSymbol(Constant.EVAL_VAR).AsNumeric();
-                ua = rCore.Engine.GetSymbol(Constant.R_ERROR).AsCharacter();
-                if (ua != null || resultEvaluate == null)
+                errorMessage = rCore.Engine.GetSymbol(Constant.R_ERROR).AsCharacter();
+                if (errorMessage != null || resultEvaluate == null)
                 {
-                    exception = ua[0];
+                    exception = errorMessage[0];
                     ctx.OutgoingResponse.Headers.Add("RException", exception);
                     throw new WebFaultException(HttpStatusCode.BadRequest);
                 }
@@ -55,7 +55,7 @@ namespace RTorneLor.rengine
         {
             ILog log = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
             string exception = "";
-            CharacterVector ua = null;
+            CharacterVector resultEvaluate = null;
             WebOperationContext ctx = WebOperationContext.Current;
             log.Debug(varName);
             try
@@ -66,8 +66,8 @@ namespace RTorneLor.rengine
                     ctx.OutgoingResponse.Headers.Add(Constant.R_EXCEPTION, exception);
                     throw new WebFaultException(HttpStatusCode.BadRequest);
                 }
-                ua = rCore.Engine.GetSymbol(varName).AsCharacter();
-                return ua[0];
+                resultEvaluate = rCore.Engine.GetSymbol(varName).AsCharacter();
+                return resultEvaluate[0];
             }
             catch (Exception ex)
             {
@@ -81,7 +81,7 @@ namespace RTorneLor.rengine
 
         public List<string> getStringVector(string expresion, string token)
         {
-            CharacterVector ua = null;
+            CharacterVector errorMessage = null;
             string exception = "";
             CharacterVector resultEvaluate = null;
             SymbolicExpression expe;
@@ -91,10 +91,10 @@ namespace RTorneLor.rengine
                 rCore.Engine.Evaluate(".myErrorMessage='Syntaxis error'");
                 expe = rCore.Engine.Evaluate(RExceptor.addExceptionEval(expresion));
                 resultEvaluate = rCore.Engine.GetSymbol(".evalexpressionreturn").AsCharacter();
-                ua = rCore.Engine.GetSymbol(".myErrorMessage").AsCharacter();
-                if (ua != null || resultEvaluate==null)
+                errorMessage = rCore.Engine.GetSymbol(".myErrorMessage").AsCharacter();
+                if (errorMessage != null || resultEvaluate==null)
                 {
-                    exception = ua[0];
+                    exception = errorMessage[0];
                     ctx.OutgoingResponse.Headers.Add(Constant.R_EXCEPTION, exception);
                     throw new WebFaultException(HttpStatusCode.BadRequest);
                 }
@@ -161,7 +161,7 @@ namespace RTorneLor.rengine
 
         public List<int> getIntVector(string expresion, string token)
         {
-            CharacterVector ua = null;
+            CharacterVector errorMessage = null;
             string exception = "";
             IntegerVector resultEvaluate = null;
             WebOperationContext ctx = WebOperationContext.Current;
@@ -169,10 +169,10 @@ namespace RTorneLor.rengine
             {
                 rCore.Engine.Evaluate(".myErrorMessage='Syntaxis error'");
                 rCore.Engine.Evaluate(RExceptor.addExceptionEval(expresion));
-                ua = rCore.Engine.GetSymbol(".myErrorMessage").AsCharacter();
-                if (ua != null)
+                errorMessage = rCore.Engine.GetSymbol(".myErrorMessage").AsCharacter();
+                if (errorMessage != null)
                 {
-                    exception = ua[0];
+                    exception = errorMessage[0];
                     ctx.OutgoingResponse.Headers.Add(Constant.R_EXCEPTION, exception);
                     throw new WebFaultException(HttpStatusCode.BadRequest);
                 }
@@ -196,7 +196,7 @@ namespace RTorneLor.rengine
         public void setStringVar(string varName, string value, string token)
         {
             string code;
-            CharacterVector ua = null;
+            CharacterVector errorMessage = null;
             string exception = "";
             WebOperationContext ctx = WebOperationContext.Current;
             try
@@ -204,10 +204,10 @@ namespace RTorneLor.rengine
                 rCore.Engine.Evaluate(".myErrorMessage='Syntaxis error'");
                 code = varName + "='" + RExceptor.escapeString(value) + "'";
                 rCore.Engine.Evaluate(RExceptor.addException(code));
-                ua = rCore.Engine.GetSymbol(".myErrorMessage").AsCharacter();
-                if (ua != null)
+                errorMessage = rCore.Engine.GetSymbol(".myErrorMessage").AsCharacter();
+                if (errorMessage != null)
                 {
-                    exception = ua[0];
+                    exception = errorMessage[0];
                     ctx.OutgoingResponse.Headers.Add("RException", exception);
                     throw new WebFaultException(HttpStatusCode.BadRequest);
                 }
@@ -222,7 +222,7 @@ namespace RTorneLor.rengine
 
         public int evalExpresionForIntResult(string expresion, string token)
         {
-            CharacterVector ua = null;
+            CharacterVector errorMessage = null;
             string exception = "";
             IntegerVector resultEvaluate = null;
             SymbolicExpression expe;
@@ -232,10 +232,10 @@ namespace RTorneLor.rengine
                 rCore.Engine.Evaluate(".myErrorMessage='Syntaxis error'");
                 expe = rCore.Engine.Evaluate(RExceptor.addExceptionEval(expresion));
                 resultEvaluate = rCore.Engine.GetSymbol(".evalexpressionreturn").AsInteger();
-                ua = rCore.Engine.GetSymbol(".myErrorMessage").AsCharacter();
-                if (ua != null || resultEvaluate==null)
+                errorMessage = rCore.Engine.GetSymbol(".myErrorMessage").AsCharacter();
+                if (errorMessage != null || resultEvaluate==null)
                 {
-                    exception = ua[0];
+                    exception = errorMessage[0];
                     ctx.OutgoingResponse.Headers.Add(Constant.R_EXCEPTION, exception);
                     throw new WebFaultException(HttpStatusCode.BadRequest);
                 }
@@ -252,16 +252,16 @@ namespace RTorneLor.rengine
         public void evaluateNoResult(string code, string token)
         {
             string exception = "";
-            CharacterVector ua = null;
+            CharacterVector errorMessage = null;
             WebOperationContext ctx = WebOperationContext.Current;
             try
             {
                 rCore.Engine.Evaluate(".myErrorMessage='Syntaxis error'");
                 rCore.Engine.Evaluate(RExceptor.addException(code));
-                ua = rCore.Engine.GetSymbol(Constant.R_ERROR).AsCharacter();
-                if (ua != null)
+                errorMessage = rCore.Engine.GetSymbol(Constant.R_ERROR).AsCharacter();
+                if (errorMessage != null)
                 {
-                    exception = ua[0];
+                    exception = errorMessage[0];
                     ctx.OutgoingResponse.Headers.Add(Constant.R_EXCEPTION, exception);
                     throw new WebFaultException(HttpStatusCode.BadRequest);
                 }
@@ -279,7 +279,7 @@ namespace RTorneLor.rengine
 
         public double evalExpresionForDoubleResult(string expresion, string token)
         {
-            CharacterVector ua = null;
+            CharacterVector errorMessage = null;
             string exception = "";
             NumericVector resultEvaluate = null;
             SymbolicExpression expe;
@@ -289,10 +289,10 @@ namespace RTorneLor.rengine
                 rCore.Engine.Evaluate(Constant.R_ERROR + "='Syntaxis error'");
                 expe = rCore.Engine.Evaluate(RExceptor.addExceptionEval(expresion));
                 resultEvaluate = rCore.Engine.GetSymbol(Constant.EVAL_VAR).AsNumeric();
-                ua = rCore.Engine.GetSymbol(Constant.R_ERROR).AsCharacter();
-                if (ua != null || resultEvaluate == null)
+                errorMessage = rCore.Engine.GetSymbol(Constant.R_ERROR).AsCharacter();
+                if (errorMessage != null || resultEvaluate == null)
                 {
-                    exception = ua[0];
+                    exception = errorMessage[0];
                     ctx.OutgoingResponse.Headers.Add(Constant.R_EXCEPTION, exception);
                     throw new WebFaultException(HttpStatusCode.BadRequest);
                 }
@@ -308,7 +308,7 @@ namespace RTorneLor.rengine
 
         public string evalExpresionForStringResult(string expresion, string token)
         {
-            CharacterVector ua = null;
+            CharacterVector errorMessage = null;
             string exception = "";
             CharacterVector resultEvaluate = null;
             SymbolicExpression expe;
@@ -318,10 +318,10 @@ namespace RTorneLor.rengine
                 rCore.Engine.Evaluate(Constant.R_ERROR + "='Syntaxis error'");
                 expe = rCore.Engine.Evaluate(RExceptor.addExceptionEval(expresion));
                 resultEvaluate = rCore.Engine.GetSymbol(Constant.EVAL_VAR).AsCharacter();
-                ua = rCore.Engine.GetSymbol(Constant.R_ERROR).AsCharacter();
-                if (ua != null || resultEvaluate == null)
+                errorMessage = rCore.Engine.GetSymbol(Constant.R_ERROR).AsCharacter();
+                if (errorMessage != null || resultEvaluate == null)
                 {
-                    exception = ua[0];
+                    exception = errorMessage[0];
                     ctx.OutgoingResponse.Headers.Add(Constant.R_EXCEPTION, exception);
                     throw new WebFaultException(HttpStatusCode.BadRequest);
                 }
@@ -340,7 +340,7 @@ namespace RTorneLor.rengine
 
         public bool evalExpresionForBoolResult(string expresion, string token)
         {
-            CharacterVector ua = null;
+            CharacterVector errorMessage = null;
             string exception = "";
             LogicalVector resultEvaluate = null;
             SymbolicExpression expe;
@@ -350,10 +350,10 @@ namespace RTorneLor.rengine
                 rCore.Engine.Evaluate(Constant.R_ERROR + "='Syntaxis error'");
                 expe = rCore.Engine.Evaluate(RExceptor.addExceptionEval(expresion));
                 resultEvaluate = rCore.Engine.GetSymbol(Constant.EVAL_VAR).AsLogical();
-                ua = rCore.Engine.GetSymbol(Constant.R_ERROR).AsCharacter();
-                if (ua != null || resultEvaluate == null)
+                errorMessage = rCore.Engine.GetSymbol(Constant.R_ERROR).AsCharacter();
+                if (errorMessage != null || resultEvaluate == null)
                 {
-                    exception = ua[0];
+                    exception = errorMessage[0];
                     ctx.OutgoingResponse.Headers.Add(Constant.R_EXCEPTION, exception);
                     throw new WebFaultException(HttpStatusCode.BadRequest);
                 }
@@ -391,18 +391,18 @@ namespace RTorneLor.rengine
         {
             string exception = "";
 
-            LogicalVector ua = null;
+            LogicalVector resultEvaluate = null;
             WebOperationContext ctx = WebOperationContext.Current;
-            CharacterVector result = null;
+            CharacterVector errorMessage = null;
             try
             {
 
                 rCore.Engine.Evaluate(".myErrorMessage='Syntaxis error'");
                 rCore.Engine.Evaluate(RExceptor.addExceptionEval(expresion));
-                result = rCore.Engine.GetSymbol(Constant.R_ERROR).AsCharacter();
-                if (result != null)
+                errorMessage = rCore.Engine.GetSymbol(Constant.R_ERROR).AsCharacter();
+                if (errorMessage != null)
                 {
-                    exception = result[0];
+                    exception = errorMessage[0];
                     ctx.OutgoingResponse.Headers.Add(Constant.R_EXCEPTION, exception);
                     throw new WebFaultException(HttpStatusCode.BadRequest);
                 }
@@ -412,9 +412,9 @@ namespace RTorneLor.rengine
                     ctx.OutgoingResponse.Headers.Add(Constant.R_EXCEPTION, exception);
                     throw new WebFaultException(HttpStatusCode.BadRequest);
                 }
-                ua = rCore.Engine.GetSymbol(Constant.EVAL_VAR).AsLogical();
+                resultEvaluate = rCore.Engine.GetSymbol(Constant.EVAL_VAR).AsLogical();
 
-                return ua.ToList();
+                return resultEvaluate.ToList();
             }
             catch (Exception ex)
             {
@@ -427,7 +427,7 @@ namespace RTorneLor.rengine
         public void setSource(string fileName, string token)
         {
             string code;
-            CharacterVector ua = null;
+            CharacterVector errorMessage = null;
             string exception = "";
             WebOperationContext ctx = WebOperationContext.Current;
             try
@@ -435,10 +435,10 @@ namespace RTorneLor.rengine
                 rCore.Engine.Evaluate(".myErrorMessage='Syntaxis error'");
                 code = "source('" + fileName + "')";
                 rCore.Engine.Evaluate(RExceptor.addException(code));
-                ua = rCore.Engine.GetSymbol(".myErrorMessage").AsCharacter();
-                if (ua != null)
+                errorMessage = rCore.Engine.GetSymbol(".myErrorMessage").AsCharacter();
+                if (errorMessage != null)
                 {
-                    exception = ua[0];
+                    exception = errorMessage[0];
                     ctx.OutgoingResponse.Headers.Add(Constant.R_EXCEPTION, exception);
                     throw new WebFaultException(HttpStatusCode.BadRequest);
                 }
@@ -453,7 +453,7 @@ namespace RTorneLor.rengine
 
         public string getWorkingDirectory(string token)
         {
-            CharacterVector ua = null;
+            CharacterVector errorMessage = null;
             string exception = "";
             CharacterVector resultEvaluate = null;
             SymbolicExpression expe;
@@ -464,10 +464,10 @@ namespace RTorneLor.rengine
                 rCore.Engine.Evaluate(".myErrorMessage='Syntaxis error'");
                 expe = rCore.Engine.Evaluate(RExceptor.addExceptionEval(Constant.GET_WD));
                 resultEvaluate = rCore.Engine.GetSymbol(Constant.EVAL_VAR).AsCharacter();
-                ua = rCore.Engine.GetSymbol(Constant.R_ERROR).AsCharacter();
-                if (ua != null || resultEvaluate == null)
+                errorMessage = rCore.Engine.GetSymbol(Constant.R_ERROR).AsCharacter();
+                if (errorMessage != null || resultEvaluate == null)
                 {
-                    exception = ua[0];
+                    exception = errorMessage[0];
                     ctx.OutgoingResponse.Headers.Add(Constant.R_EXCEPTION, exception);
                     throw new WebFaultException(HttpStatusCode.BadRequest);
                 }
@@ -483,7 +483,7 @@ namespace RTorneLor.rengine
 
         public void setWorkingDirectory(string directory, string token)
         {
-            CharacterVector ua = null;
+            CharacterVector errorMessage = null;
             String exception = "";
             SymbolicExpression expe;
             WebOperationContext ctx = WebOperationContext.Current;
@@ -491,10 +491,10 @@ namespace RTorneLor.rengine
             {
                 rCore.Engine.Evaluate(".myErrorMessage='Syntaxis error'");
                 expe = rCore.Engine.Evaluate(RExceptor.addException(Constant.SET_WD + "('" + directory + "')"));
-                ua = rCore.Engine.GetSymbol(Constant.R_ERROR).AsCharacter();
-                if (ua != null)
+                errorMessage = rCore.Engine.GetSymbol(Constant.R_ERROR).AsCharacter();
+                if (errorMessage != null)
                 {
-                    exception = ua[0];
+                    exception = errorMessage[0];
                     ctx.OutgoingResponse.Headers.Add(Constant.R_EXCEPTION, exception);
                     throw new WebFaultException(HttpStatusCode.BadRequest);
                 }
