@@ -26,12 +26,11 @@ namespace RTorneLor.rengine
             CharacterVector errorMessage = null;
             string exception = "";
             NumericVector resultEvaluate = null;
-            SymbolicExpression expe;
             WebOperationContext ctx = WebOperationContext.Current;
             try
             {
                 rCore.Engine.Evaluate(Constant.R_ERROR + "='Syntaxis error'");
-                expe = rCore.Engine.Evaluate(RExceptor.addExceptionEval(expresion));
+                rCore.Engine.Evaluate(RExceptor.addExceptionEval(expresion));
                 resultEvaluate = rCore.Engine.GetSymbol(Constant.EVAL_VAR).AsNumeric();
                 errorMessage = rCore.Engine.GetSymbol(Constant.R_ERROR).AsCharacter();
                 if (errorMessage != null || resultEvaluate == null)
@@ -84,12 +83,11 @@ namespace RTorneLor.rengine
             CharacterVector errorMessage = null;
             string exception = "";
             CharacterVector resultEvaluate = null;
-            SymbolicExpression expe;
             WebOperationContext ctx = WebOperationContext.Current;
             try
             {
                 rCore.Engine.Evaluate(".myErrorMessage='Syntaxis error'");
-                expe = rCore.Engine.Evaluate(RExceptor.addExceptionEval(expresion));
+                rCore.Engine.Evaluate(RExceptor.addExceptionEval(expresion));
                 resultEvaluate = rCore.Engine.GetSymbol(".evalexpressionreturn").AsCharacter();
                 errorMessage = rCore.Engine.GetSymbol(".myErrorMessage").AsCharacter();
                 if (errorMessage != null || resultEvaluate==null)
@@ -225,12 +223,11 @@ namespace RTorneLor.rengine
             CharacterVector errorMessage = null;
             string exception = "";
             IntegerVector resultEvaluate = null;
-            SymbolicExpression expe;
             WebOperationContext ctx = WebOperationContext.Current;
             try
             {
                 rCore.Engine.Evaluate(".myErrorMessage='Syntaxis error'");
-                expe = rCore.Engine.Evaluate(RExceptor.addExceptionEval(expresion));
+                rCore.Engine.Evaluate(RExceptor.addExceptionEval(expresion));
                 resultEvaluate = rCore.Engine.GetSymbol(".evalexpressionreturn").AsInteger();
                 errorMessage = rCore.Engine.GetSymbol(".myErrorMessage").AsCharacter();
                 if (errorMessage != null || resultEvaluate==null)
@@ -239,7 +236,7 @@ namespace RTorneLor.rengine
                     ctx.OutgoingResponse.Headers.Add(Constant.R_EXCEPTION, exception);
                     throw new WebFaultException(HttpStatusCode.BadRequest);
                 }
-                return ((IntegerVector)resultEvaluate.AsInteger())[0];
+                return resultEvaluate[0];
             }
             catch (Exception ex)
             {
@@ -282,12 +279,11 @@ namespace RTorneLor.rengine
             CharacterVector errorMessage = null;
             string exception = "";
             NumericVector resultEvaluate = null;
-            SymbolicExpression expe;
             WebOperationContext ctx = WebOperationContext.Current;
             try
             {
                 rCore.Engine.Evaluate(Constant.R_ERROR + "='Syntaxis error'");
-                expe = rCore.Engine.Evaluate(RExceptor.addExceptionEval(expresion));
+                rCore.Engine.Evaluate(RExceptor.addExceptionEval(expresion));
                 resultEvaluate = rCore.Engine.GetSymbol(Constant.EVAL_VAR).AsNumeric();
                 errorMessage = rCore.Engine.GetSymbol(Constant.R_ERROR).AsCharacter();
                 if (errorMessage != null || resultEvaluate == null)
@@ -296,7 +292,7 @@ namespace RTorneLor.rengine
                     ctx.OutgoingResponse.Headers.Add(Constant.R_EXCEPTION, exception);
                     throw new WebFaultException(HttpStatusCode.BadRequest);
                 }
-                return ((NumericVector)resultEvaluate.AsNumeric())[0];
+                return resultEvaluate[0];
             }
             catch (Exception ex)
             {
@@ -311,12 +307,11 @@ namespace RTorneLor.rengine
             CharacterVector errorMessage = null;
             string exception = "";
             CharacterVector resultEvaluate = null;
-            SymbolicExpression expe;
             WebOperationContext ctx = WebOperationContext.Current;
             try
             {
                 rCore.Engine.Evaluate(Constant.R_ERROR + "='Syntaxis error'");
-                expe = rCore.Engine.Evaluate(RExceptor.addExceptionEval(expresion));
+                rCore.Engine.Evaluate(RExceptor.addExceptionEval(expresion));
                 resultEvaluate = rCore.Engine.GetSymbol(Constant.EVAL_VAR).AsCharacter();
                 errorMessage = rCore.Engine.GetSymbol(Constant.R_ERROR).AsCharacter();
                 if (errorMessage != null || resultEvaluate == null)
@@ -325,7 +320,7 @@ namespace RTorneLor.rengine
                     ctx.OutgoingResponse.Headers.Add(Constant.R_EXCEPTION, exception);
                     throw new WebFaultException(HttpStatusCode.BadRequest);
                 }
-                return ((CharacterVector)resultEvaluate.AsCharacter())[0];
+                return resultEvaluate[0];
             }
             catch (Exception ex)
             {
@@ -343,12 +338,11 @@ namespace RTorneLor.rengine
             CharacterVector errorMessage = null;
             string exception = "";
             LogicalVector resultEvaluate = null;
-            SymbolicExpression expe;
             WebOperationContext ctx = WebOperationContext.Current;
             try
             {
                 rCore.Engine.Evaluate(Constant.R_ERROR + "='Syntaxis error'");
-                expe = rCore.Engine.Evaluate(RExceptor.addExceptionEval(expresion));
+                rCore.Engine.Evaluate(RExceptor.addExceptionEval(expresion));
                 resultEvaluate = rCore.Engine.GetSymbol(Constant.EVAL_VAR).AsLogical();
                 errorMessage = rCore.Engine.GetSymbol(Constant.R_ERROR).AsCharacter();
                 if (errorMessage != null || resultEvaluate == null)
@@ -357,7 +351,7 @@ namespace RTorneLor.rengine
                     ctx.OutgoingResponse.Headers.Add(Constant.R_EXCEPTION, exception);
                     throw new WebFaultException(HttpStatusCode.BadRequest);
                 }
-                return ((LogicalVector)resultEvaluate.AsLogical())[0];
+                return resultEvaluate[0];
             }
             catch (Exception ex)
             {
@@ -456,13 +450,12 @@ namespace RTorneLor.rengine
             CharacterVector errorMessage = null;
             string exception = "";
             CharacterVector resultEvaluate = null;
-            SymbolicExpression expe;
             WebOperationContext ctx = WebOperationContext.Current;
 
             try
             {
                 rCore.Engine.Evaluate(".myErrorMessage='Syntaxis error'");
-                expe = rCore.Engine.Evaluate(RExceptor.addExceptionEval(Constant.GET_WD));
+                rCore.Engine.Evaluate(RExceptor.addExceptionEval(Constant.GET_WD));
                 resultEvaluate = rCore.Engine.GetSymbol(Constant.EVAL_VAR).AsCharacter();
                 errorMessage = rCore.Engine.GetSymbol(Constant.R_ERROR).AsCharacter();
                 if (errorMessage != null || resultEvaluate == null)
@@ -471,7 +464,7 @@ namespace RTorneLor.rengine
                     ctx.OutgoingResponse.Headers.Add(Constant.R_EXCEPTION, exception);
                     throw new WebFaultException(HttpStatusCode.BadRequest);
                 }
-                return ((CharacterVector)resultEvaluate.AsCharacter())[0];
+                return resultEvaluate[0];
             }
             catch (Exception ex)
             {
@@ -485,12 +478,11 @@ namespace RTorneLor.rengine
         {
             CharacterVector errorMessage = null;
             String exception = "";
-            SymbolicExpression expe;
             WebOperationContext ctx = WebOperationContext.Current;
             try
             {
                 rCore.Engine.Evaluate(".myErrorMessage='Syntaxis error'");
-                expe = rCore.Engine.Evaluate(RExceptor.addException(Constant.SET_WD + "('" + directory + "')"));
+                rCore.Engine.Evaluate(RExceptor.addException(Constant.SET_WD + "('" + directory + "')"));
                 errorMessage = rCore.Engine.GetSymbol(Constant.R_ERROR).AsCharacter();
                 if (errorMessage != null)
                 {
