@@ -15,18 +15,17 @@ public static class NetAclChecker
     {
         if (address != null && address.IndexOfAny(new[] { '"', ' ', '\t', '\r', '\n' }) >= 0) return;
 
-        string hostname = getLocalIp();
-        var httpA = address.Replace("http://+:", "");
-        var httpB = httpA.Replace("/", "");
+        string localIp = getLocalIp();
+        var portAndPath = address.Replace("http://+:", "");
+        var port = portAndPath.Replace("/", "");
         var account = new SecurityIdentifier(WellKnownSidType.WorldSid, null).Translate(typeof(NTAccount)).ToString();
 
 
-        string machineName = Environment.MachineName;
         string myDomainName = IPGlobalProperties.GetIPGlobalProperties().DomainName;
 
         string strCmd1 = string.Format("http add urlacl url={0} user={1}", address, account);
-        string firewallAuthorize1 = string.Format("http add iplisten ipaddress=" + hostname + ":" + httpB);
-        string firewallAuthorize2 = string.Format("http add iplisten ipaddress=127.0.0.1:" + httpB);
+        string ipListenLocalIp = string.Format("http add iplisten ipaddress=" + localIp + ":" + port);
+        string ipListenLoopback = string.Format("http add iplisten ipaddress=127.0.0.1:" + port);
 
         string account2 = myDomainName + "\\" + account;
         string strCmd2 = string.Format("http add urlacl url={0} user={1}", address, account2);
@@ -38,8 +37,8 @@ public static class NetAclChecker
         runProcess(strCmd2);
         runProcess(strCmd3);
 
-        runProcess(firewallAuthorize2);
-        runProcess(firewallAuthorize1);
+        runProcess(ipListenLoopback);
+        runProcess(ipListenLocalIp);
     }
 
     private static void runProcess(string cmdCommand)
@@ -56,9 +55,9 @@ public static class NetAclChecker
 
     public static string getLocalIp()
     {
-        string hostname1 = Dns.GetHostName();
-        IPHostEntry myself1 = Dns.GetHostByName(hostname1);
-        IPAddress[] addr1 = myself1.AddressList;
-        return addr1[0].ToString();
+        string hostName = Dns.GetHostName();
+        IPHostEntry hostEntry = Dns.GetHostByName(hostName);
+        IPAddress[] addresses = hostEntry.AddressList;
+        return addresses[0].ToString();
     }
 }
