@@ -44,7 +44,7 @@ namespace RTorneLor
                 Security.subDomain = args[1];
             }
             
-            if(args != null && args.Length == 3) Security.useInstalledR = args[2].ToLower().Equals("true") ? true : false;
+            if(args != null && args.Length == 3) Security.useInstalledR = args[2].ToLower().Equals("true");
 
 
             try

@@ -20,7 +20,7 @@ namespace endpoint
     public class Service : IEndpoint, IService
     {
         private RApi rApi;
-        public Service() { this.rApi = new global::RTorneLor.rengine.RApi(); }
+        public Service() { this.rApi = new RApi(); }
 
         public List<double> getDoubleVector(string expresion, string token)
         {

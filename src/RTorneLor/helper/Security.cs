@@ -36,7 +36,7 @@ namespace RTorneLor.helper
 
         public static Config getConfiguration()
         {
-            string configPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\RTornelor", "config.xml");
+            string configPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\" + Constant.APP_NAME, "config.xml");
             FileInfo fileInfo = new FileInfo(configPath);
             // Creates the RTornelor folder under the roaming profile on first run, before the
             // default config is written into it.
@@ -45,10 +45,8 @@ namespace RTorneLor.helper
             if (!File.Exists(configPath))
                 File.WriteAllText(configPath, Properties.Resources.config);
 
-            Config config = new Config();
-            // Returns null when the file cannot be read or parsed, so callers get null rather than
-            // the empty Config built above.
-            config = XMLUtil.DeserializeXMLFileToObject<Config>(configPath);
+            // Returns null when the file cannot be read or parsed.
+            Config config = XMLUtil.DeserializeXMLFileToObject<Config>(configPath);
 
             return config;
         }
@@ -127,11 +125,11 @@ namespace RTorneLor.helper
             if (IsElevated &&openPort)
             {
                 Program.log.Debug("entrando a elevated");
-                 NetAclChecker.AddAddress("http://+:" + port + "/");
+                 NetAclChecker.AddAddress(Constant.ADDRESS + port + "/");
             }
             Program.log.Debug("trying " + "http://localhost:" + port + "/" + subDomain);
             WebServiceHost host = new WebServiceHost(typeof(Service),
-                    new Uri[]{new Uri(" http://localhost:" + port + "/" + subDomain)});
+                    new Uri[]{new Uri(Constant.LOCALHOST + port + "/" + subDomain)});
             
             ServiceEndpoint endpoint = host.AddServiceEndpoint(typeof(IEndpoint), httpbinding, ""); 
             ServiceDebugBehavior debug = host.Description.Behaviors.Find<ServiceDebugBehavior>();

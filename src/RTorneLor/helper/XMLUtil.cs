@@ -65,7 +65,7 @@ namespace RTorneLor.helper
         public static void saveConfig(Config config)
         {
             // Same path getConfiguration reads, so a saved config is picked up on the next load.
-            string pathToConfig = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\RTornelor", "config.xml");
+            string pathToConfig = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\" + Constant.APP_NAME, "config.xml");
             SerializeObject<Config>(config, pathToConfig);
         }
     }
